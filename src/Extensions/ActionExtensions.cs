@@ -52,7 +52,7 @@ namespace ZENRIVAN.Common.Extensions
 				action.GetInvocationList(), callback => callback(t1, t2, t3));
 		}
 
-		public static void InvokeSafe<T1, T2, T3, T4>(this Action<T1, T2, T3> action, T1 t1, T2 t2, T3 t3, T4 t4)
+		public static void InvokeSafe<T1, T2, T3, T4>(this Action<T1, T2, T3, T4> action, T1 t1, T2 t2, T3 t3, T4 t4)
 		{
 			if (action == null)
 			{

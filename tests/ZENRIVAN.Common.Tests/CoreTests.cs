@@ -179,6 +179,25 @@ namespace ZENRIVAN.Common.Tests
         }
 
         [Fact]
+        public void InvokeSafeRunsEverySubscriber()
+        {
+            var got = new List<int>();
+            Action<int> one = value => { throw new Exception("first"); };
+            one += value => got.Add(value);
+            one.InvokeSafe(1);
+            one.InvokeSafeCondition(false, 2);
+            one.InvokeSafeCondition(true, 3);
+            Assert.Equal(new[] { 1, 3 }, got);
+
+            Action<int, int, int, int> four = (a, b, c, d) => got.Add(a * 1000 + b * 100 + c * 10 + d);
+            four.InvokeSafe(1, 2, 3, 4);
+            Assert.Equal(1234, got.Last());
+
+            ((Action)null).InvokeSafe();
+            ((Action<int>)null).InvokeSafeCondition(true, 5);
+        }
+
+        [Fact]
         public void CollectionsAndStringsCountNullAsEmpty()
         {
             Assert.True(((List<int>)null).IsNullOrEmpty());
