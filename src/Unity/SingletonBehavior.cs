@@ -13,7 +13,7 @@ namespace ZENRIVAN.Common.Unity
 
         protected static T _instance;
         private static System.Object _lock = new System.Object();
-        private static System.Type _type;
+        private static System.Type _type = typeof(T);
 
         public static T Instance
         {
