@@ -186,21 +186,22 @@ namespace ZENRIVAN.Common.Net
 
         protected override WebRequest GetWebRequest(Uri uri)
         {
+            // RequestData headers are added to the client's Headers on every request, before
+            // base.GetWebRequest copies them into the request. Adding a name that already exists
+            // appends a value rather than replacing it.
+            if (!RequestData.Headers.IsNullOrEmpty()) 
+            {
+                foreach (var _item in RequestData.Headers)
+                {
+                    Headers.Add(_item.Key, _item.Value);
+                }
+            }
             WebRequest wRequest = base.GetWebRequest(uri);
             if (wRequest != null)
             {
                 wRequest.Timeout = Timeout;
                 wRequest.Proxy = Proxy;
                 wRequest.Credentials = Credentials;
-                // RequestData headers are added to the client's Headers on every request. Adding a
-                // name that already exists appends a value rather than replacing it.
-                if (!RequestData.Headers.IsNullOrEmpty()) 
-                {
-                    foreach (var _item in RequestData.Headers)
-                    {
-                        Headers.Add(_item.Key, _item.Value);
-                    }
-                }
             }
             Request = wRequest as HttpWebRequest;
             if (Request != null)
