@@ -109,16 +109,14 @@ namespace UnityEngine
             return Components.OfType<T>().ToArray();
         }
 
+        /// <summary>
+        /// Calls the method on each component that has one.
+        /// </summary>
         public void SendMessage(string methodName, SendMessageOptions options)
         {
-            var received = false;
             foreach (var component in Components.ToArray())
             {
-                received |= component.Call(methodName);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                throw new InvalidOperationException(string.Format("SendMessage {0} has no receiver!", methodName));
+                component.Call(methodName);
             }
         }
     }
@@ -131,11 +129,6 @@ namespace UnityEngine
         {
             get { return gameObject.name; }
             set { gameObject.name = value; }
-        }
-
-        public T GetComponent<T>()
-        {
-            return gameObject.GetComponent<T>();
         }
 
         public void SendMessage(string methodName, SendMessageOptions options)
@@ -197,7 +190,6 @@ namespace UnityEngine
 
     public enum SendMessageOptions
     {
-        RequireReceiver,
         DontRequireReceiver
     }
 
