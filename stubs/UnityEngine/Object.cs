@@ -140,7 +140,7 @@ namespace UnityEngine
         /// Calls a method without parameters by name, whatever its access, as the engine calls
         /// Awake, OnDestroy and messages.
         /// </summary>
-        internal bool Call(string methodName)
+        internal void Call(string methodName)
         {
             for (var type = GetType(); type != null; type = type.BaseType)
             {
@@ -148,10 +148,9 @@ namespace UnityEngine
                 if (method != null)
                 {
                     method.Invoke(this, null);
-                    return true;
+                    return;
                 }
             }
-            return false;
         }
     }
 
