@@ -114,10 +114,9 @@ namespace ZENRIVAN.Common.Net
             Headers.Remove("Referer");
             Headers.Remove("User-Agent");
 
-            // Assigning must come after the removals, because restricted names left in the
-            // collection would be rejected. The removals also change the client's own Headers, so
-            // these values do not carry to a later request.
-            request.Headers = Headers;
+            // base.GetWebRequest has already copied the other headers into the request. The
+            // removals change the client's own Headers, so these values do not carry to a later
+            // request.
 
             // A missing or empty header value leaves the matching request property untouched.
             if(!string.IsNullOrEmpty(expect))

@@ -134,6 +134,8 @@ namespace ZENRIVAN.Common.Net
             _uri = new NetUri(RequestData.Url);
 
             _isDebug = isDebug;
+            // WebClient raises OnDownloadProgressChanged only while this event has a handler.
+            DownloadProgressChanged += delegate {};
         }
 
         /// <summary>
@@ -187,13 +189,12 @@ namespace ZENRIVAN.Common.Net
         protected override WebRequest GetWebRequest(Uri uri)
         {
             // RequestData headers are added to the client's Headers on every request, before
-            // base.GetWebRequest copies them into the request. Adding a name that already exists
-            // appends a value rather than replacing it.
+            // base.GetWebRequest copies them into the request.
             if (!RequestData.Headers.IsNullOrEmpty()) 
             {
                 foreach (var _item in RequestData.Headers)
                 {
-                    Headers.Add(_item.Key, _item.Value);
+                    Headers[_item.Key] = _item.Value;
                 }
             }
             WebRequest wRequest = base.GetWebRequest(uri);
@@ -253,6 +254,13 @@ namespace ZENRIVAN.Common.Net
         {
             WebResponse response = base.GetWebResponse(request);
             // Null when the transport is not HTTP, in which case StatusCode reports OK.
+            Response = response as HttpWebResponse;
+            return response;
+        }
+
+        protected override WebResponse GetWebResponse(WebRequest request, IAsyncResult result)
+        {
+            WebResponse response = base.GetWebResponse(request, result);
             Response = response as HttpWebResponse;
             return response;
         }

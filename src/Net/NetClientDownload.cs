@@ -51,14 +51,17 @@ namespace ZENRIVAN.Common.Net
                     _config.InitParts();
                 }
             }
-            // A sidecar for a different URL aborts the download: the target is deleted, an error
-            // is reported and the client disposed. Construction still continues below.
+            // A sidecar for a different URL is dropped: the target, its parts and the sidecar are
+            // deleted, an error is reported and the download starts afresh with a new sidecar.
             if (!_config.ValidateUrl(Url))
             {
                 _dataCompleted = new System.ComponentModel.AsyncCompletedEventArgs(new Exception("NO VALIDATE URL"), true, null);
                 ZENRIVAN.Common.Utils.FileTools.DeleteFile(_filePath);
                 SendError();
                 base.Dispose();
+                _config = new NetConfig();
+                _config.Url = Url;
+                _config.Path = _filePath;
             }
             // Example: parts of 3000 and 2000 bytes give _rangeStart 5000, so bytes from 5000 on
             // are requested and this attempt writes _part_2.tmp.
@@ -84,6 +87,14 @@ namespace ZENRIVAN.Common.Net
             {
                 // Only a resume sends a Range header. A fresh download asks for the whole file.
                 Request.AddRange((int)_rangeStart);
+            }
+            // DownloadFileAsync writes no body, so PostData is written here.
+            if (RequestData.PostData != null)
+            {
+                using (Stream stream = wRequest.GetRequestStream())
+                {
+                    stream.Write(RequestData.PostData, 0, RequestData.PostData.Length);
+                }
             }
             return wRequest;
         }

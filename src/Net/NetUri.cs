@@ -15,9 +15,7 @@ namespace ZENRIVAN.Common.Net
 
         public NetUri(string uriString) : base(uriString)
         {
-            // Taken from the raw string, so a query or fragment can end up in FileName.
-            // FileFullName and FileExtension use LocalPath instead.
-            FileName = Path.GetFileNameWithoutExtension(uriString);
+            FileName = Path.GetFileNameWithoutExtension(LocalPath);
             FileFullName = Path.GetFileName(LocalPath);
             FileExtension = Path.GetExtension(LocalPath);
         }

@@ -58,9 +58,12 @@ namespace ZENRIVAN.Common.Tests
         public void GetReachesOnSuccessful()
         {
             NetClient client = null;
-            Assert.True(Run((ok, error) => client = NetHelper.SendRequest(_server.Url + "file.txt", ok, error, externalData: 7)));
+            long total = 0;
+            Assert.True(Run((ok, error) => client = NetHelper.SendRequest(_server.Url + "file.txt", ok, error, c => total = c.Total, externalData: 7)));
             Assert.Equal("hello", client.Text);
             Assert.Equal(HttpStatusCode.OK, client.StatusCode);
+            Assert.Equal("OK", client.StatusDescription);
+            Assert.Equal(5, total);
             Assert.Equal(7, client.GetExternalData<int>());
             Assert.Equal("GET", _server.Last.Method);
 
@@ -95,6 +98,10 @@ namespace ZENRIVAN.Common.Tests
             Assert.True(Run((ok, error) => NetHelper.SendRequest(url, ok, error, postData: new byte[] { 65, 66 }, headers: _headers)));
             Assert.Equal("AB", _server.Last.Body);
             Assert.Equal(3, _server.Requests.Count(r => r.Headers["X-Token"] == "abc" && r.Headers["Content-Type"] == "text/plain"));
+
+            // A client sent again carries each of its headers once.
+            Assert.True(Send(clients[0]));
+            Assert.Equal("abc", _server.Last.Headers["X-Token"]);
         }
 
         [Fact]
@@ -130,6 +137,7 @@ namespace ZENRIVAN.Common.Tests
             var client = new ProbeWebClient { Method = "DELETE", UserAgent = "agent/1", Timeout = 4321 };
             client.Headers["Accept"] = "text/xml";
             client.Headers["Referer"] = "http://127.0.0.1/from";
+            client.Headers["X-Sig"] = "s";
             Assert.Equal("hello", client.DownloadString(_server.Url + "file.txt"));
             Assert.Equal(4321, client.Request.Timeout);
             var received = _server.Last;
@@ -137,6 +145,7 @@ namespace ZENRIVAN.Common.Tests
             Assert.Equal("agent/1", received.Headers["User-Agent"]);
             Assert.Equal("text/xml", received.Headers["Accept"]);
             Assert.Equal("http://127.0.0.1/from", received.Headers["Referer"]);
+            Assert.Equal("s", received.Headers["X-Sig"]);
         }
 
         [Fact]
@@ -146,6 +155,7 @@ namespace ZENRIVAN.Common.Tests
             Assert.Equal("data", uri.FileName);
             Assert.Equal("data.bin", uri.FileFullName);
             Assert.Equal(".bin", uri.FileExtension);
+            Assert.Equal("data", new NetUri("http://127.0.0.1/get/data?name=a.b").FileName);
             Assert.True(uri.CheckIsHttpURLValid("http://a/b"));
             Assert.True(uri.CheckIsHttpURLValid("https://a/b"));
             Assert.False(uri.CheckIsHttpURLValid("ftp://a/b"));
@@ -159,9 +169,9 @@ namespace ZENRIVAN.Common.Tests
             return content;
         }
 
-        bool Download(string path, string checkSum)
+        bool Download(string path, string checkSum, byte[] postData = null)
         {
-            return Run((ok, error) => NetHelper.DownloadFile(_server.Url + "big.bin", path, ok, error, checkSum: checkSum));
+            return Run((ok, error) => NetHelper.DownloadFile(_server.Url + "big.bin", path, ok, error, postData: postData, checkSum: checkSum));
         }
 
         [Fact]
@@ -172,6 +182,11 @@ namespace ZENRIVAN.Common.Tests
             Assert.True(Download(path, MD5.CalculateDataMD5(content)));
             Assert.Equal(content, File.ReadAllBytes(path));
             Assert.Equal(new[] { path }, Directory.GetFiles(_folder));
+
+            Assert.True(Download(path, null, Encoding.UTF8.GetBytes("q=1")));
+            Assert.Equal("POST", _server.Last.Method);
+            Assert.Equal("q=1", _server.Last.Body);
+            Assert.Equal(content, File.ReadAllBytes(path));
         }
 
         [Fact]
@@ -197,6 +212,23 @@ namespace ZENRIVAN.Common.Tests
 
             Assert.True(Download(path, null));
             Assert.Equal("bytes=400-", _server.Last.Headers["Range"]);
+            Assert.Equal(content, File.ReadAllBytes(path));
+            Assert.Equal(new[] { path }, Directory.GetFiles(_folder));
+        }
+
+        [Fact]
+        public void DownloadOverASidecarOfAnotherUrlStartsAfresh()
+        {
+            var content = ServeBigFile();
+            var path = Path.Combine(_folder, "big.bin");
+            var part = path + "_part_0.tmp";
+            File.WriteAllBytes(part, new byte[500]);
+            var config = new NetConfig { Url = _server.Url + "elsewhere.bin" };
+            config.AddPart(part);
+            config.Save(path + "_config.xml");
+
+            Assert.True(Download(path, null));
+            Assert.Null(_server.Last.Headers["Range"]);
             Assert.Equal(content, File.ReadAllBytes(path));
             Assert.Equal(new[] { path }, Directory.GetFiles(_folder));
         }
