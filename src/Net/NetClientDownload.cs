@@ -129,10 +129,12 @@ namespace ZENRIVAN.Common.Net
         protected override void OnDownloadProgressChanged(DownloadProgressChangedEventArgs args)
         {
             // Total is saved to the sidecar whenever it changes, so a later run can compare it
-            // with the bytes on disk.
-            if (_config.Total != args.TotalBytesToReceive) 
+            // with the bytes on disk. It is the whole file's size: on a resume, the bytes already
+            // on disk plus what the response announces. An unknown length (-1) is kept as it is.
+            long total = args.TotalBytesToReceive < 0 ? args.TotalBytesToReceive : _rangeStart + args.TotalBytesToReceive;
+            if (_config.Total != total) 
             {
-                _config.Total = args.TotalBytesToReceive;
+                _config.Total = total;
                 _config.Save(_fileConfigPath);
             }
             base.OnDownloadProgressChanged(args);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Xunit;
 using ZENRIVAN.Common.Net;
 using ZENRIVAN.Common.Utils;
@@ -164,7 +165,7 @@ namespace ZENRIVAN.Common.Tests
 
         byte[] ServeBigFile()
         {
-            var content = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
+            var content = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray();
             _server.Files["/big.bin"] = content;
             return content;
         }
@@ -210,7 +211,10 @@ namespace ZENRIVAN.Common.Tests
             config.AddPart(part);
             config.Save(path + "_config.xml");
 
-            Assert.True(Download(path, null));
+            // The sidecar's Total is read from OnProgress, which runs after it is saved.
+            long recorded = 0;
+            Assert.True(Run((ok, error) => NetHelper.DownloadFile(_server.Url + "big.bin", path, ok, error, c => recorded = (long)XElement.Load(path + "_config.xml").Attribute("Total"))));
+            Assert.Equal(content.Length, recorded);
             Assert.Equal("bytes=400-", _server.Last.Headers["Range"]);
             Assert.Equal(content, File.ReadAllBytes(path));
             Assert.Equal(new[] { path }, Directory.GetFiles(_folder));
