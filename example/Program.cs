@@ -11,7 +11,8 @@ namespace ZENRIVAN.Common.Example
 {
     /// <summary>
     /// Downloads -url to -path, checked against an optional -md5, as a game's code would, and plays
-    /// the engine's part: the frame loop that calls CoroutineManager's LateUpdate.
+    /// the engine's part: the main thread's SynchronizationContext and the frame loop that calls
+    /// CoroutineManager's LateUpdate.
     /// </summary>
     public static class Program
     {
@@ -30,6 +31,8 @@ namespace ZENRIVAN.Common.Example
             }
 
             var manager = CoroutineManager.Instance;
+            var frameContext = new FrameContext();
+            SynchronizationContext.SetSynchronizationContext(frameContext);
             var exitCode = -1;
             NetHelper.DownloadFile(url, path,
                 client => manager.Dispatch(() =>
@@ -44,11 +47,13 @@ namespace ZENRIVAN.Common.Example
                 }),
                 checkSum: md5);
 
-            // The engine calls LateUpdate by name once a frame.
+            // The engine runs what was posted to the main thread, and calls LateUpdate by name, once
+            // a frame.
             var lateUpdate = typeof(CoroutineManager).GetMethod("LateUpdate", BindingFlags.Instance | BindingFlags.NonPublic);
             while (exitCode < 0)
             {
                 Thread.Sleep(10);
+                frameContext.Update();
                 lateUpdate.Invoke(manager, null);
             }
             return exitCode;

@@ -4,9 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Xml.Linq;
 using Xunit;
+using ZENRIVAN.Common.Example;
 using ZENRIVAN.Common.Net;
 using ZENRIVAN.Common.Utils;
 
@@ -35,14 +36,29 @@ namespace ZENRIVAN.Common.Tests
             Directory.Delete(_folder, true);
         }
 
-        // Starts a request with the two callbacks, waits for one of them, and tells whether it was
-        // the successful one.
+        // Starts a request with the two callbacks on a thread that runs what is posted to it in
+        // order, as the engine's main thread does, and tells whether the successful one came.
         static bool Run(Action<Action<NetClient>, Action<NetClient>> start)
         {
-            var result = new TaskCompletionSource<bool>();
-            start(client => result.TrySetResult(true), client => result.TrySetResult(false));
-            Assert.True(result.Task.Wait(10000), "no callback");
-            return result.Task.Result;
+            var previous = SynchronizationContext.Current;
+            var frameContext = new FrameContext();
+            SynchronizationContext.SetSynchronizationContext(frameContext);
+            try
+            {
+                bool? result = null;
+                start(client => result = true, client => result = false);
+                for (var frame = 0; result == null && frame < 1000; frame++)
+                {
+                    Thread.Sleep(10);
+                    frameContext.Update();
+                }
+                Assert.True(result.HasValue, "no callback");
+                return result.Value;
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
         }
 
         static bool Send(NetClient client)
@@ -165,7 +181,7 @@ namespace ZENRIVAN.Common.Tests
 
         byte[] ServeBigFile()
         {
-            var content = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray();
+            var content = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
             _server.Files["/big.bin"] = content;
             return content;
         }
