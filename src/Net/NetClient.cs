@@ -293,12 +293,14 @@ namespace ZENRIVAN.Common.Net
 
         /// <summary>
         /// Shared completion path. The args are stored first so that Bytes, Text, Error and
-        /// UserState reflect this call, then the result is routed by Error.
+        /// UserState reflect this call, then the result is routed by Error. A cancel that came after
+        /// the data, with no error, is stored with the error WebClient gives other cancels, because
+        /// Result throws for any cancelled operation.
         /// </summary>
         private void OnCompleted(AsyncCompletedEventArgs args)
         {
-            _dataCompleted = args;
-            if (args.Error != null)
+            _dataCompleted = args.Cancelled && args.Error == null ? new AsyncCompletedEventArgs(new WebException("The request was aborted: The request was canceled.", WebExceptionStatus.RequestCanceled), true, args.UserState) : args;
+            if (_dataCompleted.Error != null)
             {
                 Log ("OnError: " + Url + "\n" + Method + "\n" + Error.Message);
                 OnError.InvokeSafe(this);

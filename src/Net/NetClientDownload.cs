@@ -86,7 +86,7 @@ namespace ZENRIVAN.Common.Net
             if (_rangeStart > 0) 
             {
                 // Only a resume sends a Range header. A fresh download asks for the whole file.
-                Request.AddRange((int)_rangeStart);
+                Request.AddRange(_rangeStart);
             }
             // DownloadFileAsync writes no body, so PostData is written here.
             if (RequestData.PostData != null)
@@ -177,8 +177,8 @@ namespace ZENRIVAN.Common.Net
                 {
                     using (FileStream streamPart = File.OpenRead(_config.Parts[_indexPart]))
                     {
-                        int position = 0;
-                        int sizeFile = (int)streamPart.Length;
+                        long position = 0;
+                        long sizeFile = streamPart.Length;
                         while (sizeFile > 0)
                         {
                             // Copies in chunks of at most _preallocatedSize bytes. With 8192 on a

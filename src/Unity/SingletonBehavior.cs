@@ -63,8 +63,11 @@ namespace ZENRIVAN.Common.Unity
         protected void OnDestroy()
         {
             // Clearing the static reference makes the next Instance access find or create a new
-            // one.
-            _instance = null;
+            // one. A copy that is not the instance, such as one PersistentCheck destroys, leaves it.
+            if (_instance == this)
+            {
+                _instance = null;
+            }
         }
 
         protected void PersistentCheck()

@@ -35,7 +35,7 @@ namespace ZENRIVAN.Common.Utils
             string md5;
             if (FileTools.IsFileExists(filePath))
             {
-                using (FileStream fs = new FileStream(filePath, FileMode.Open))
+                using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     md5 = MD5HashToString(CryptoServiceProvider.ComputeHash(fs));
                 }

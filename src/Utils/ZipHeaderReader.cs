@@ -23,8 +23,14 @@ namespace ZENRIVAN.Common.Utils
 			}
 
 			_baseStream = File.Open(zipPath, FileMode.Open, FileAccess.Read, FileShare.Read);
-			ReadEntries();
-			_baseStream.Dispose();
+			try
+			{
+				ReadEntries();
+			}
+			finally
+			{
+				_baseStream.Dispose();
+			}
 		}
 
 		private void ReadEntries()

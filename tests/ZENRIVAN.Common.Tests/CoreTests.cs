@@ -67,7 +67,11 @@ namespace ZENRIVAN.Common.Tests
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", MD5.CalculateDataMD5(Encoding.ASCII.GetBytes("abc")));
             var path = Path.GetTempFileName();
             File.WriteAllText(path, "abc");
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", MD5.CalculateFileMD5(path));
+            // A file that is open for reading elsewhere is read too.
+            using (File.OpenRead(path))
+            {
+                Assert.Equal("900150983cd24fb0d6963f7d28e17f72", MD5.CalculateFileMD5(path));
+            }
             File.Delete(path);
             Assert.Null(MD5.CalculateFileMD5(path));
         }
@@ -127,6 +131,8 @@ namespace ZENRIVAN.Common.Tests
 
             File.WriteAllBytes(path, new byte[100]);
             Assert.Equal("Cannot find central directory", Assert.Throws<Exception>(() => new ZipHeaderReader(path)).Message);
+            // The reader that failed has closed the file.
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             File.Delete(path);
         }
 

@@ -25,9 +25,13 @@ namespace ZENRIVAN.Common.Tests
             made.MakePersistent();
             Assert.Equal("_Persistent.CoroutineManager", made.name);
 
-            var copy = new GameObject("copy").AddComponent<CoroutineManager>();
-            copy.MakePersistent();
-            Assert.Null(copy.gameObject.GetComponent<CoroutineManager>());
+            // Each later persistent copy destroys itself and leaves the first one the instance.
+            for (var i = 0; i < 2; i++)
+            {
+                var copy = new GameObject("copy").AddComponent<CoroutineManager>();
+                copy.MakePersistent();
+                Assert.Null(copy.gameObject.GetComponent<CoroutineManager>());
+            }
             Assert.Same(made, CoroutineManager.Instance);
             Object.Destroy(made.gameObject);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
@@ -127,6 +128,27 @@ namespace ZENRIVAN.Common.Tests
             NetClient client = null;
             Assert.False(Run((ok, error) => client = NetHelper.SendRequest(_server.Url + "none", ok, error)));
             Assert.NotNull(client.Error);
+
+            // A cancel that came after the data, with no error, reaches OnError as a cancel.
+            var late = new LateCancelClient(_server.Url + "file.txt");
+            var failed = false;
+            late.OnError += c => failed = true;
+            late.CompleteCancelled();
+            Assert.True(failed);
+            Assert.Equal(WebExceptionStatus.RequestCanceled, ((WebException)late.Error).Status);
+        }
+
+        class LateCancelClient : NetClient
+        {
+            public LateCancelClient(string url) : base(url)
+            {
+            }
+
+            // Completes as WebClient does when CancelAsync comes after the last byte.
+            public void CompleteCancelled()
+            {
+                OnDownloadDataCompleted((DownloadDataCompletedEventArgs)Activator.CreateInstance(typeof(DownloadDataCompletedEventArgs), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { new byte[] { 65 }, null, true, null }, null));
+            }
         }
 
         [Fact]
@@ -234,6 +256,18 @@ namespace ZENRIVAN.Common.Tests
             Assert.Equal("bytes=400-", _server.Last.Headers["Range"]);
             Assert.Equal(content, File.ReadAllBytes(path));
             Assert.Equal(new[] { path }, Directory.GetFiles(_folder));
+
+            // A resume past 2 GB asks for the bytes after its parts. Nothing is served there.
+            var huge = Path.Combine(_folder, "huge.bin");
+            using (var stream = File.Create(huge + "_part_0.tmp"))
+            {
+                stream.SetLength(2147484648L);
+            }
+            config = new NetConfig { Url = _server.Url + "huge.bin" };
+            config.AddPart(huge + "_part_0.tmp");
+            config.Save(huge + "_config.xml");
+            Assert.False(Run((ok, error) => NetHelper.DownloadFile(_server.Url + "huge.bin", huge, ok, error)));
+            Assert.Equal("bytes=2147484648-", _server.Last.Headers["Range"]);
         }
 
         [Fact]
