@@ -192,9 +192,9 @@ namespace ZENRIVAN.Common.Net
             // base.GetWebRequest copies them into the request.
             if (!RequestData.Headers.IsNullOrEmpty()) 
             {
-                foreach (var _item in RequestData.Headers)
+                foreach (var item in RequestData.Headers)
                 {
-                    Headers[_item.Key] = _item.Value;
+                    Headers[item.Key] = item.Value;
                 }
             }
             WebRequest wRequest = base.GetWebRequest(uri);

@@ -173,9 +173,9 @@ namespace ZENRIVAN.Common.Net
             FileTools.DeleteFile(_filePath);
             using (FileStream stream = new FileStream(_filePath, FileMode.Append))
             {
-                for (int _indexPart = 0; _indexPart < _config.Parts.Count; _indexPart++)
+                for (int indexPart = 0; indexPart < _config.Parts.Count; indexPart++)
                 {
-                    using (FileStream streamPart = File.OpenRead(_config.Parts[_indexPart]))
+                    using (FileStream streamPart = File.OpenRead(_config.Parts[indexPart]))
                     {
                         long position = 0;
                         long sizeFile = streamPart.Length;
@@ -199,9 +199,9 @@ namespace ZENRIVAN.Common.Net
 
         private void DeleteAllParts()
         {
-            for (int _indexPart = 0; _indexPart < _config.Parts.Count; _indexPart++)
+            for (int indexPart = 0; indexPart < _config.Parts.Count; indexPart++)
             {
-                FileTools.DeleteFile(_config.Parts[_indexPart]);
+                FileTools.DeleteFile(_config.Parts[indexPart]);
             }
             FileTools.DeleteFile(_fileConfigPath);
         }

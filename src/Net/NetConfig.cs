@@ -27,11 +27,11 @@ namespace ZENRIVAN.Common.Net
         public void InitParts()
         {
             // Iterates a copy, because removing from the list being enumerated would throw.
-            foreach (var _item in Parts.ToArray())
+            foreach (var item in Parts.ToArray())
             {
-                if(!File.Exists(_item))
+                if(!File.Exists(item))
                 {
-                    Parts.Remove(_item);
+                    Parts.Remove(item);
                 }
             }
         }
@@ -47,12 +47,12 @@ namespace ZENRIVAN.Common.Net
         public long GetSize()
         {
             long size = 0;
-            foreach (var _item in Parts)
+            foreach (var item in Parts)
             {
-                if(File.Exists(_item))
+                if(File.Exists(item))
                 {
-                    FileInfo _fileInfo = new FileInfo(_item);
-                    size += _fileInfo.Length;
+                    FileInfo fileInfo = new FileInfo(item);
+                    size += fileInfo.Length;
                 }
             }
             return size;
@@ -67,10 +67,10 @@ namespace ZENRIVAN.Common.Net
         public void Save(string path)
         {
             // FileMode.Create truncates, so each save replaces the previous sidecar.
-            var _stream = ZENRIVAN.Common.Utils.FileTools.CreateStreamWriter(path, FileMode.Create, FileAccess.Write, FileShare.Read);
-            XmlSerializer _serializer = new XmlSerializer(typeof(NetConfig));
-            _serializer.Serialize(_stream, this);
-            _stream.Close();
+            var stream = ZENRIVAN.Common.Utils.FileTools.CreateStreamWriter(path, FileMode.Create, FileAccess.Write, FileShare.Read);
+            XmlSerializer serializer = new XmlSerializer(typeof(NetConfig));
+            serializer.Serialize(stream, this);
+            stream.Close();
         }
     }
 }
