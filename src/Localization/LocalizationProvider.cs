@@ -82,7 +82,7 @@ namespace ZENRIVAN.Common.Localization
 
 		private string _language;
 		private string _defaultLanguage;
-		private readonly List<LanguageRequest> _mainLanguageResponseQueue;
+		private readonly List<LanguageRequest> _mainLanguageRequestQueue;
 		private readonly List<LanguageRequest> _defaultLanguageRequestQueue;
 
 		public event Action<string> LanguageChanged;
@@ -118,7 +118,7 @@ namespace ZENRIVAN.Common.Localization
 			DefaultLocalizations = new LocalizationTable();
 			LanguageLocalizations = new LocalizationTable();
 
-			_mainLanguageResponseQueue = new List<LanguageRequest>();
+			_mainLanguageRequestQueue = new List<LanguageRequest>();
 			_defaultLanguageRequestQueue = new List<LanguageRequest>();
 		}
 
@@ -243,7 +243,7 @@ namespace ZENRIVAN.Common.Localization
 				Language = language;
 			});
 
-			AddToQueue(_mainLanguageResponseQueue, request);
+			AddToQueue(_mainLanguageRequestQueue, request);
 
 			if (mainLanguage == _language && !forceReload)
 			{

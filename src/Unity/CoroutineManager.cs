@@ -92,8 +92,8 @@ namespace ZENRIVAN.Common.Unity
                 
             }
 
-            int num = routinesToProcess.Count;
-            for (int i = 0; i < num; i++)
+            int routinesCount = routinesToProcess.Count;
+            for (int i = 0; i < routinesCount; i++)
             {
                 var routine = routinesToProcess[i];
                 base.StartCoroutine(routine);
