@@ -274,8 +274,7 @@ namespace ZENRIVAN.Common.Localization
 				// With _language cleared, the Language setter sees a change, so LanguageChanged
 				// fires even when the same language is reloaded.
 				_language = null;
-				var localizationTable = response.Object;
-				request.Complete(mainLanguage, localizationTable);
+				request.Complete(mainLanguage, response.Object);
 			});
 		}
 
@@ -319,8 +318,7 @@ namespace ZENRIVAN.Common.Localization
 					return;
 				}
 
-				var localizationTable = response.Object;
-				request.Complete(defaultLanguage, localizationTable);
+				request.Complete(defaultLanguage, response.Object);
 			});
 		}
 

@@ -95,8 +95,7 @@ namespace ZENRIVAN.Common.Unity
             int routinesCount = routinesToProcess.Count;
             for (int i = 0; i < routinesCount; i++)
             {
-                var routine = routinesToProcess[i];
-                base.StartCoroutine(routine);
+                base.StartCoroutine(routinesToProcess[i]);
             }
         }
 

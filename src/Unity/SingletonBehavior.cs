@@ -40,7 +40,7 @@ namespace ZENRIVAN.Common.Unity
             {
                 _type = typeof(T);
                 _instance = (T) FindObjectOfType(_type);
-                if ((_instance == null))
+                if (_instance == null)
                 {
                     UnityEngine.GameObject obj = new UnityEngine.GameObject(string.Format("_{0}", _type.Name));
                     _instance = obj.AddComponent<T>();

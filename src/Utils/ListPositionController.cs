@@ -22,8 +22,7 @@ namespace ZENRIVAN.Common.Utils
             get
             {
                 // The list must be non-empty: on an empty list, index -1 throws.
-                int count = _list.Count;
-                return Equals(_list[count - 1], _item);
+                return Equals(_list[_list.Count - 1], _item);
             }
         }
 

@@ -13,8 +13,7 @@ namespace ZENRIVAN.Common.Utils
 
             for (int i = 0; i < count; i++)
             {
-                var path = paths[i];
-                result.Add(CorrectPath(path));
+                result.Add(CorrectPath(paths[i]));
             }
 
             return result;
