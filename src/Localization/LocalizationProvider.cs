@@ -413,7 +413,7 @@ namespace ZENRIVAN.Common.Localization
 					} 
 					catch (Exception e) 
 					{
-						UnityEngine.Debug.LogException(e);
+						Debug.LogException(e);
 					}
 				}
 			}

@@ -25,7 +25,7 @@ namespace ZENRIVAN.Common.Net
         private Object _externalData;
 
         private DownloadProgressChangedEventArgs _downloadProgressChanged;
-        protected System.ComponentModel.AsyncCompletedEventArgs _dataCompleted;
+        protected AsyncCompletedEventArgs _dataCompleted;
 
         private bool _isDebug;
 

@@ -42,7 +42,7 @@ namespace ZENRIVAN.Common.Net
             }
             else
             {
-                string xmlText = ZENRIVAN.Common.Utils.FileTools.ReadAllText(_fileConfigPath);
+                string xmlText = FileTools.ReadAllText(_fileConfigPath);
                 if (xmlText != null) 
                 {
                     _config = DeserializeXML<NetConfig>(xmlText);
@@ -55,8 +55,8 @@ namespace ZENRIVAN.Common.Net
             // deleted, an error is reported and the download starts afresh with a new sidecar.
             if (!_config.ValidateUrl(Url))
             {
-                _dataCompleted = new System.ComponentModel.AsyncCompletedEventArgs(new Exception("NO VALIDATE URL"), true, null);
-                ZENRIVAN.Common.Utils.FileTools.DeleteFile(_filePath);
+                _dataCompleted = new AsyncCompletedEventArgs(new Exception("NO VALIDATE URL"), true, null);
+                FileTools.DeleteFile(_filePath);
                 SendError();
                 base.Dispose();
                 _config = new NetConfig();

@@ -172,7 +172,7 @@ namespace ZENRIVAN.Common.Utils
 				long offset = ReadLEUint();
 
 				// Sized to the longer of name and comment so one buffer serves both.
-				byte[] buffer = new byte[System.Math.Max(nameLength, commentLength)];
+				byte[] buffer = new byte[Math.Max(nameLength, commentLength)];
 
 				StreamUtils.ReadFully(_baseStream, buffer, 0, nameLength);
 
